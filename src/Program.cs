@@ -59,6 +59,7 @@ namespace ConsoleApplication29
 
         static void Main(string[] args)
         {                        
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             Console.WriteLine("*******************************************************");
             Console.WriteLine("* Binary HEX replace tool                             *");
             Console.WriteLine("*  Usage:                                             *");
