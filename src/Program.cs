@@ -39,16 +39,16 @@ namespace ConsoleApplication29
                     // A one-byte pattern matches on the first byte alone, so the inner loop is
                     // skipped.
                     if (searchBytes.Length == 1) { return i; }
-                    bool flag = true;
+                    bool matched = true;
                     for (int j = 1; j < searchBytes.Length; j++)
                     {
                         if (srcBytes[i + j] != searchBytes[j])
                         {
-                            flag = false;
+                            matched = false;
                             break;
                         }
                     }
-                    if (flag)
+                    if (matched)
                     {
                         return i;
                     }
@@ -154,20 +154,20 @@ namespace ConsoleApplication29
                     return;
                 }                                
 
-                int cnt = IndexOf(sourcebytes, searchbytes);
+                int matchIndex = IndexOf(sourcebytes, searchbytes);
                 // Only the first match is replaced; later occurrences stay as they are.
-                if (cnt == -1) 
+                if (matchIndex == -1) 
                 {
                     Console.WriteLine("Can't find the data in your source file");
                     Console.ReadKey();
                     return;
                 }
 
-                // Safe because IndexOf only returns cnt where cnt + searchbytes.Length fits in
-                // sourcebytes, and replacebytes has the same length.
+                // Safe because IndexOf only returns matchIndex where matchIndex + searchbytes.Length
+                // fits in sourcebytes, and replacebytes has the same length.
                 for (int i = 0; i < fs2.Length; i++)
                 {
-                    sourcebytes[cnt+i] = replacebytes[i];                    
+                    sourcebytes[matchIndex+i] = replacebytes[i];                    
                 }
 
                 // The earlier read left the position at the end; without rewinding, the write
